@@ -70,6 +70,12 @@ static int txCount(int mode)
     return mode >= 0 && mode <= 2 ? counts[mode] : 0;
 }
 
+/* Every tx of the mode with every rx. */
+static int pairCount(int mode)
+{
+    return txCount(mode) * N_RX;
+}
+
 FrequencyLimits vtrigU_GetFrequencyLimits(void)
 {
     FrequencyLimits limits = { 60000, 70000, 2, 1000, 10 };
@@ -167,7 +173,7 @@ int vtrigU_GetNPairs(int txMode, int *nPairs)
     NEED_INIT();
     if (!txCount(txMode))
         RETURN(VTRIG_U_INPUTERR__OUT_OF_RANGE);
-    *nPairs = txCount(txMode) * N_RX;
+    *nPairs = pairCount(txMode);
     RETURN(VTRIG_U_SUCCESS);
 }
 
@@ -177,7 +183,7 @@ int vtrigU_GetAntennaPairs(int txMode, int nPairs, int *tx, int *rx)
     NEED_INIT();
     if (!txCount(txMode))
         RETURN(VTRIG_U_INPUTERR__OUT_OF_RANGE);
-    if (nPairs != txCount(txMode) * N_RX)
+    if (nPairs != pairCount(txMode))
         RETURN(VTRIG_U_INPUTERR__BAD_RESULT_SIZE);
     for (int k = 0; k < nPairs; k++)
     {
@@ -208,7 +214,7 @@ int vtrigU_GetResult_NoStruct(double *resultBuffer, int mode, int nPairs, int nF
     NEED_SETTINGS();
     if (!frameRecorded)
         RETURN(VTRIG_U_USERERR__NO_RECORDING);
-    if (mode != applied.txMode || nPairs != txCount(mode) * N_RX || nFreqs != applied.freqRange.numFreqPoints)
+    if (mode != applied.txMode || nPairs != pairCount(mode) || nFreqs != applied.freqRange.numFreqPoints)
         RETURN(VTRIG_U_INPUTERR__BAD_RESULT_SIZE);
     if (calibration != 0 && calibration != DEFAULT_CALIBRATION)
         RETURN(VTRIG_U_INPUTERR__OUT_OF_RANGE);
