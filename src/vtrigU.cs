@@ -79,7 +79,7 @@ namespace vtrigU
             [System.Runtime.InteropServices.In, System.Runtime.InteropServices.Out] int[] tx, [System.Runtime.InteropServices.In, System.Runtime.InteropServices.Out] int[] rx);
 
         [System.Runtime.InteropServices.DllImport("vtrigU.dll", EntryPoint = "vtrigU_GetNPairs", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
-        static extern VTRIG_U_RESULT vtrigU_GetNPairs(TxMode txMode, out int sizeDouble);
+        static extern VTRIG_U_RESULT vtrigU_GetNPairs(TxMode txMode, out int nPairs);
 
         [System.Runtime.InteropServices.DllImport("vtrigU.dll", EntryPoint = "vtrigU_GetPairId", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
         static extern VTRIG_U_RESULT vtrigU_GetPairId(TxMode txMode, int tx, int rx, out int pairId);
