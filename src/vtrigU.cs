@@ -170,7 +170,6 @@ namespace vtrigU
 
         public static RecordingSettings GetSettings()
         {
-            FrequencyRange freqRange;
             double rbw;
             int numFreqPoints;
             double freqStartMHz;
@@ -181,8 +180,7 @@ namespace vtrigU
                 out freqStopMHz, out numFreqPoints, out rbw,
                 out mode));
 
-            freqRange = new FrequencyRange(freqStartMHz, freqStopMHz, numFreqPoints);
-            return new RecordingSettings(freqRange, rbw, mode);
+            return new RecordingSettings(new FrequencyRange(freqStartMHz, freqStopMHz, numFreqPoints), rbw, mode);
         }
 
         public static double[] GetFreqVector_MHz()
