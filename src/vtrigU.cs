@@ -272,7 +272,7 @@ namespace vtrigU
         [System.Runtime.InteropServices.DllImport("vtrigU.dll", EntryPoint = "vtrigU_EnableLog", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
         public static extern VTRIG_U_RESULT EnableLog(string pathLogFile);
 
-        [System.Runtime.InteropServices.DllImport("vtrigU.DLL", EntryPoint = "vtrigU_Shutdown", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+        [System.Runtime.InteropServices.DllImport("vtrigU.dll", EntryPoint = "vtrigU_Shutdown", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
         public static extern VTRIG_U_RESULT Shutdown();
     }
 

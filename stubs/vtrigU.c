@@ -4,7 +4,7 @@
  * (config file, initialized, applied settings, one recorded frame) and answers with the
  * VTRIG_U_RESULT and VTRIG_U_SETTINGS_STATUS codes. Recorded samples are computed from the
  * pair and point indexes, as no device is there to measure them.
- * Built by vtrigU.Stub.targets into libvtrigU.dll.so, with the link libvtrigU.DLL.so.
+ * Built by vtrigU.Stub.targets into libvtrigU.dll.so.
  */
 #include <stdio.h>
 #include <stdlib.h>
